@@ -130,9 +130,9 @@ namespace KNmRdnedBD.Tests
                 object parametros = DBNull.Value;
                 Assert.Equal("ana\nbeto\nabel", cliente.AS_GetRecords("Clientes", -1, out cuenta, 0, null, ref parametros, ref owner));
                 Assert.Equal(3, cuenta);
-                Assert.Equal("", parametros);
                 parametros = "a";
                 Assert.Equal("ana", cliente.AS_GetRecords("Clientes", 1, out cuenta, 0, "", ref parametros, ref owner));
+                Assert.Equal("", parametros);
 
                 Assert.Equal("ana\nbeto\nabel", cliente.AS_DataRequest("Clientes", DBNull.Value));
                 Assert.Equal("beto", cliente.AS_DataRequest("Clientes", new object[] { "t" }));
