@@ -562,12 +562,14 @@ namespace KactusClient
 #endregion
         /// <summary>
         /// Opens a new channel to the given endpoint values and stores them for reconnection. The
-        /// earlier channel is replaced without being closed.
+        /// earlier channel is aborted, so that its session and connection are released.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((System.ServiceModel.IClientChannel)com).Abort();
             com = new ServiceWrapper<IRemoteService>(valueA, valueB).Channel;
         }
 

@@ -24,6 +24,9 @@ namespace KNmRdnedBD.Tests
         {
             using (KNmRdned cliente = servidor.Conectar(false))
             {
+                // Connecting again releases the earlier session: ten left open block the login.
+                for (int i = 0; i < 10; i++)
+                    cliente.Set_Appserver("localhost", servidor.Puerto);
                 object datos;
                 string error;
                 Assert.Equal(0, cliente.ProgramLogin(new object[] { Servidor.Usuario, Servidor.Clave }, out datos, out error));
