@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using System.Threading;
 
 using KactusClient;
 using Xunit;
@@ -81,8 +82,12 @@ namespace KNmRdnedBD.Tests
             using (KNmRdned cliente = servidor.Conectar())
             {
                 cliente.ActualizarSalidas("PRG77");
-                lock (servidor.Lineas)
-                    Assert.Contains("ActualizarSalidas [ana] PRG77", servidor.Lineas);
+                // The server's line is read from its output apart from the reply: wait for it.
+                Assert.True(SpinWait.SpinUntil(() =>
+                {
+                    lock (servidor.Lineas)
+                        return servidor.Lineas.Contains("ActualizarSalidas [ana] PRG77");
+                }, TimeSpan.FromSeconds(10)));
             }
         }
 

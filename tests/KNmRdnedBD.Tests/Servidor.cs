@@ -68,6 +68,9 @@ namespace KNmRdnedBD.Tests
         /// </summary>
         public KNmRdned Conectar(bool login = true)
         {
+            // Mono's ServiceHost can lose a connection accepted while it still closes the session
+            // that the test before ended; the client then waits on its login. Let that close end.
+            Thread.Sleep(300);
             KNmRdned cliente = new KNmRdned();
             cliente.Set_Appserver("localhost", Puerto);
             object datos;
