@@ -14,7 +14,7 @@ namespace KactusClient
     [ComVisible(true)]
     public interface IKNmRdned
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string host, string port);
 
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
@@ -51,8 +51,8 @@ namespace KactusClient
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_host;
+        string g_port;
 
         public KNmRdned()
         {
@@ -66,7 +66,7 @@ namespace KactusClient
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // ProgramLogin returns 0 on a communication or timeout failure, so a reconnect that
             // cannot reach the server is not caught here and the retried call fails instead.
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -564,13 +564,13 @@ namespace KactusClient
         /// Opens a new channel to the given endpoint values and stores them for reconnection. The
         /// earlier channel is aborted, so that its session and connection are released.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
             if (com != null)
                 ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<IRemoteService>(valueA, valueB).Channel;
+            com = new ServiceWrapper<IRemoteService>(host, port).Channel;
         }
 
 #region IDisposable Members

@@ -3,15 +3,15 @@ using System.ServiceModel;
 namespace KactusDiscovery
 {
     /// <summary>
-    /// Creates the channel of contract T to the application server: valueA is its host name and
-    /// valueB its TCP port. net.tcp gives the session that the contract requires.
+    /// Creates the channel of contract T to the application server at the given host name and TCP
+    /// port. net.tcp gives the session that the contract requires.
     /// </summary>
     public class ServiceWrapper<T>
     {
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string host, string port)
         {
             NetTcpBinding binding = new NetTcpBinding(SecurityMode.None);
-            EndpointAddress address = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/");
+            EndpointAddress address = new EndpointAddress("net.tcp://" + host + ":" + port + "/");
             Channel = new ChannelFactory<T>(binding, address).CreateChannel();
         }
 
