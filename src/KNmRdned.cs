@@ -38,7 +38,7 @@ namespace KactusClient
     public class KNmRdned : IKNmRdned, Midas.IAppServer, IDisposable
     {
 
-        private IRemoteService com;
+        private IRemoteService channel;
         /// <summary>
         /// User-facing text appended to the exception type name when a timeout or dropped
         /// connection is reported back to COM without a retry.
@@ -86,7 +86,7 @@ namespace KactusClient
         {
             try
             {
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 // A null result is returned as DBNull so the COM caller receives a variant it can
                 // test, rather than an empty reference.
                 if (result == null)
@@ -102,7 +102,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 else
@@ -112,7 +112,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                object result = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                object result = channel.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
                 if (result == null)
                     return DBNull.Value;
                 else
@@ -148,7 +148,7 @@ namespace KactusClient
 
             try
             {
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
                 // Params is reset to an empty string on success, so the caller never receives the
                 // parameter array back.
                 Params = "";
@@ -162,7 +162,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -170,7 +170,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                object result = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -188,7 +188,7 @@ namespace KactusClient
             object[] Data2 = (!(Data is DBNull)) ? (object[])Data : new object[] { "" };
             try
             {
-                return com.AS_DataRequest(ProviderName, Data2);
+                return channel.AS_DataRequest(ProviderName, Data2);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -198,7 +198,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                return com.AS_DataRequest(ProviderName, Data2);
+                return channel.AS_DataRequest(ProviderName, Data2);
             }
             catch (System.TimeoutException ex)
             {
@@ -214,7 +214,7 @@ namespace KactusClient
         {
             try
             {
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -224,7 +224,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                return com.AS_GetProviderNames();
+                return channel.AS_GetProviderNames();
             }
             catch (System.TimeoutException ex)
             {
@@ -240,7 +240,7 @@ namespace KactusClient
         {
             try
             {
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -250,7 +250,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                return com.AS_GetParams(ProviderName, ref OwnerData);
+                return channel.AS_GetParams(ProviderName, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -266,7 +266,7 @@ namespace KactusClient
         {
             try
             {
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -276,7 +276,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                return com.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
+                return channel.AS_RowRequest(ProviderName, Row, RequestType, ref OwnerData);
             }
             catch (System.TimeoutException ex)
             {
@@ -292,7 +292,7 @@ namespace KactusClient
         {
             try
             {
-                com.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
+                channel.AS_Execute(ProviderName, CommandText, ref Params, ref OwnerData);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -330,7 +330,7 @@ namespace KactusClient
                 // handler turns into a COMException.
                 object[] datain = (object[])p_data_in;
                 object[] dataout;
-                int rc = com.ProgramLogin(datain, out dataout, out p_txtError);
+                int rc = channel.ProgramLogin(datain, out dataout, out p_txtError);
                 p_data_out = dataout;
                 return rc;
             }
@@ -365,7 +365,7 @@ namespace KactusClient
             try
             {
                 object[] dataout;
-                int rc = com.Generic(datain, out dataout);
+                int rc = channel.Generic(datain, out dataout);
                 pDataOUT = dataout;
                 return rc;
             }
@@ -394,7 +394,7 @@ namespace KactusClient
         {
             try
             {
-                DateTime d = com.BuscarFechaServidor();
+                DateTime d = channel.BuscarFechaServidor();
                 return d;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -419,7 +419,7 @@ namespace KactusClient
         {
             try
             {
-                com.ActualizarSalidas(pStCodProg);
+                channel.ActualizarSalidas(pStCodProg);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -445,7 +445,7 @@ namespace KactusClient
             {
                 object[] pArrPrograma_arreglo = (object[])pArrPrograma;
                 object[] pDataOUT_arreglo;
-                com.BuscarPathProgramaArreglo(pArrPrograma_arreglo, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_arreglo);
+                channel.BuscarPathProgramaArreglo(pArrPrograma_arreglo, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_arreglo);
                 pDataOUT = pDataOUT_arreglo;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -471,7 +471,7 @@ namespace KactusClient
             try
             {
                 object[] pDataIN_arreglo = (object[])pDataIN;
-                int rc = com.GenerarRMT(pDataIN_arreglo);
+                int rc = channel.GenerarRMT(pDataIN_arreglo);
                 return rc;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -497,7 +497,7 @@ namespace KactusClient
             try
             {
                 object[] pDataIN_arreglo = (object[])pDataIN;
-                com.AsignaEmpresa(pDataIN_arreglo);
+                channel.AsignaEmpresa(pDataIN_arreglo);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -527,7 +527,7 @@ namespace KactusClient
             {
                 object[] pDataIN_arreglo = (object[])pDataIN;
                 object[] pDataOUT_arreglo;
-                int rc = com.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
+                int rc = channel.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
                 pDataOUT = pDataOUT_arreglo;
                 return rc;
             }
@@ -540,7 +540,7 @@ namespace KactusClient
                 InicializaServer();
                 object[] pDataIN_arreglo = (object[])pDataIN;
                 object[] pDataOUT_arreglo;
-                int rc = com.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
+                int rc = channel.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
                 pDataOUT = pDataOUT_arreglo;
                 return rc;
             }
@@ -549,7 +549,7 @@ namespace KactusClient
                 InicializaServer();
                 object[] pDataIN_arreglo = (object[])pDataIN;
                 object[] pDataOUT_arreglo;
-                int rc = com.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
+                int rc = channel.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
                 pDataOUT = pDataOUT_arreglo;
                 return rc;
             }
@@ -568,9 +568,9 @@ namespace KactusClient
         {
             g_host = host;
             g_port = port;
-            if (com != null)
-                ((System.ServiceModel.IClientChannel)com).Abort();
-            com = new ServiceWrapper<IRemoteService>(host, port).Channel;
+            if (channel != null)
+                ((System.ServiceModel.IClientChannel)channel).Abort();
+            channel = new ServiceWrapper<IRemoteService>(host, port).Channel;
         }
 
 #region IDisposable Members
@@ -585,15 +585,15 @@ namespace KactusClient
         /// </summary>
         public void Dispose()
         {
-            if (com != null)
+            if (channel != null)
             {
-                if (((System.ServiceModel.IClientChannel)com).State == System.ServiceModel.CommunicationState.Faulted)
+                if (((System.ServiceModel.IClientChannel)channel).State == System.ServiceModel.CommunicationState.Faulted)
                 {
-                    ((System.ServiceModel.IClientChannel)com).Abort();
+                    ((System.ServiceModel.IClientChannel)channel).Abort();
                 }
                 else
                 {
-                    ((System.ServiceModel.IClientChannel)com).Close();
+                    ((System.ServiceModel.IClientChannel)channel).Close();
                 }
             }
         }
