@@ -144,11 +144,11 @@ namespace KactusClient
 
             // The service expects an object array. A scalar such as the empty string above is
             // wrapped, for example "" becomes a one-element array holding "".
-            object[] Params2 = (Params is object[] && !(Params is DBNull)) ? (object[])Params : new object[] { Params };
+            object[] Params_arreglo = (Params is object[] && !(Params is DBNull)) ? (object[])Params : new object[] { Params };
 
             try
             {
-                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_arreglo, ref OwnerData);
                 // Params is reset to an empty string on success, so the caller never receives the
                 // parameter array back.
                 Params = "";
@@ -162,7 +162,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_arreglo, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -170,7 +170,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params2, ref OwnerData);
+                object result = channel.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref Params_arreglo, ref OwnerData);
                 Params = "";
                 return result;
             }
@@ -185,10 +185,10 @@ namespace KactusClient
             // A DBNull request becomes a one-element array holding "". Any other value must
             // already be an object array, or the cast throws InvalidCastException, which is
             // reported through the general handler.
-            object[] Data2 = (!(Data is DBNull)) ? (object[])Data : new object[] { "" };
+            object[] Data_arreglo = (!(Data is DBNull)) ? (object[])Data : new object[] { "" };
             try
             {
-                return channel.AS_DataRequest(ProviderName, Data2);
+                return channel.AS_DataRequest(ProviderName, Data_arreglo);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -198,7 +198,7 @@ namespace KactusClient
             {
                 InicializaServer();
 
-                return channel.AS_DataRequest(ProviderName, Data2);
+                return channel.AS_DataRequest(ProviderName, Data_arreglo);
             }
             catch (System.TimeoutException ex)
             {
