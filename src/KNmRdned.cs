@@ -394,8 +394,7 @@ namespace KactusClient
         {
             try
             {
-                DateTime d = channel.BuscarFechaServidor();
-                return d;
+                return channel.BuscarFechaServidor();
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -443,9 +442,8 @@ namespace KactusClient
         {
             try
             {
-                object[] pArrPrograma_arreglo = (object[])pArrPrograma;
                 object[] pDataOUT_arreglo;
-                channel.BuscarPathProgramaArreglo(pArrPrograma_arreglo, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_arreglo);
+                channel.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out pDataOUT_arreglo);
                 pDataOUT = pDataOUT_arreglo;
             }
             catch (System.ServiceModel.FaultException ex)
@@ -470,9 +468,7 @@ namespace KactusClient
         {
             try
             {
-                object[] pDataIN_arreglo = (object[])pDataIN;
-                int rc = channel.GenerarRMT(pDataIN_arreglo);
-                return rc;
+                return channel.GenerarRMT((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -496,8 +492,7 @@ namespace KactusClient
         {
             try
             {
-                object[] pDataIN_arreglo = (object[])pDataIN;
-                channel.AsignaEmpresa(pDataIN_arreglo);
+                channel.AsignaEmpresa((object[])pDataIN);
             }
             catch (System.ServiceModel.FaultException ex)
             {
@@ -525,9 +520,8 @@ namespace KactusClient
         {
             try
             {
-                object[] pDataIN_arreglo = (object[])pDataIN;
                 object[] pDataOUT_arreglo;
-                int rc = channel.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
+                int rc = channel.EjecutarSQL((object[])pDataIN, out pDataOUT_arreglo, out pStError);
                 pDataOUT = pDataOUT_arreglo;
                 return rc;
             }
@@ -538,18 +532,16 @@ namespace KactusClient
             catch (System.ServiceModel.CommunicationException)
             {
                 InicializaServer();
-                object[] pDataIN_arreglo = (object[])pDataIN;
                 object[] pDataOUT_arreglo;
-                int rc = channel.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
+                int rc = channel.EjecutarSQL((object[])pDataIN, out pDataOUT_arreglo, out pStError);
                 pDataOUT = pDataOUT_arreglo;
                 return rc;
             }
             catch (System.TimeoutException)
             {
                 InicializaServer();
-                object[] pDataIN_arreglo = (object[])pDataIN;
                 object[] pDataOUT_arreglo;
-                int rc = channel.EjecutarSQL(pDataIN_arreglo, out pDataOUT_arreglo, out pStError);
+                int rc = channel.EjecutarSQL((object[])pDataIN, out pDataOUT_arreglo, out pStError);
                 pDataOUT = pDataOUT_arreglo;
                 return rc;
             }
